@@ -184,9 +184,9 @@ namespace SysLicensGeneration
             try
             {
                 System.Random random = new System.Random();
-                // The upper bound is exclusive, so the result is 20 to 255 and always fits in a
-                // byte.
-                number = random.Next(20, 256);
+                // The upper bound is exclusive, so the result is 22 to 255 and always fits in a
+                // byte. 22 leaves room for the marker, length and separators at offset 15.
+                number = random.Next(22, 256);
                 if (null != random)
                     l_rnd = Convert.ToByte(number);
 

@@ -78,7 +78,7 @@ namespace SysLicensGeneration
                             }
                             catch (Exception exp)
                             {
-                                LogHelper.WriteSysLog("UpdateLicenceFile::", "Load XML", exp);
+                                LogHelper.WriteException("UpdateLicenceFile::", "Load XML", exp);
                             }
 
                             XmlNode nGUID = objXmlDoc.SelectSingleNode("/LicenseInfo/LicenseGuid");
@@ -239,7 +239,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "LicenseFile::", exp);
+                LogHelper.WriteException(m_strClassName, "LicenseFile::", exp);
             }
             finally
             {
@@ -299,7 +299,7 @@ namespace SysLicensGeneration
                                 }
                                 catch (Exception exp)
                                 {
-                                    LogHelper.WriteSysLog("UpdateLicenceFile::", "Load XML", exp);
+                                    LogHelper.WriteException("UpdateLicenceFile::", "Load XML", exp);
                                 }
 
                                 XmlNode nProductName = objXmlDoc.SelectSingleNode("/LicenseInfo/MaxUsersAllowed");
@@ -317,7 +317,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "GetMaxUsersAllowed::", exp);
+                LogHelper.WriteException(m_strClassName, "GetMaxUsersAllowed::", exp);
             }
 
             return productName;
@@ -363,7 +363,7 @@ namespace SysLicensGeneration
                             }
                             catch (Exception exp)
                             {
-                                LogHelper.WriteSysLog("UpdateLicenceFile::", "Load XML", exp);
+                                LogHelper.WriteException("UpdateLicenceFile::", "Load XML", exp);
                             }
 
                             XmlNode nProductName = objXmlDoc.SelectSingleNode("/LicenseInfo/ProductName");
@@ -379,7 +379,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "GetProductName::", exp);
+                LogHelper.WriteException(m_strClassName, "GetProductName::", exp);
             }
 
             return productName;
@@ -406,7 +406,7 @@ namespace SysLicensGeneration
                         }
                         catch (Exception exp)
                         {
-                            LogHelper.WriteSysLog("SysLicensGeneration", "DeleteDirectory::", exp);
+                            LogHelper.WriteException("SysLicensGeneration", "DeleteDirectory::", exp);
                         }
                     }
                     Directory.Delete(m_strDirPath, true);
@@ -415,7 +415,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog("SysLicensGeneration", "DeleteData::", exp);
+                LogHelper.WriteException("SysLicensGeneration", "DeleteData::", exp);
             }
         }
 
@@ -451,7 +451,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "GetXMLDetails::", exp);
+                LogHelper.WriteException(m_strClassName, "GetXMLDetails::", exp);
             }
 
             return strDcrptedLicensXMlFilePath;
@@ -484,7 +484,7 @@ namespace SysLicensGeneration
                     }
                     catch (Exception exp)
                     {
-                        LogHelper.WriteSysLog("CreateFullVersion", "Load XML", exp);
+                        LogHelper.WriteException("CreateFullVersion", "Load XML", exp);
                     }
 
                     // Update GUID
@@ -601,7 +601,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "LicenseFile::", exp);
+                LogHelper.WriteException(m_strClassName, "LicenseFile::", exp);
             }
             finally
             {
@@ -633,7 +633,7 @@ namespace SysLicensGeneration
                     }
                     catch (Exception exp)
                     {
-                        LogHelper.WriteSysLog("CreateFullVersion", "Load XML", exp);
+                        LogHelper.WriteException("CreateFullVersion", "Load XML", exp);
                     }
 
                     // Update GUID
@@ -757,7 +757,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "LicenseFile::", exp);
+                LogHelper.WriteException(m_strClassName, "LicenseFile::", exp);
             }
             finally
             {
@@ -780,7 +780,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "HDDNumber---", exp);
+                LogHelper.WriteException(m_strClassName, "HDDNumber---", exp);
             }
 
             return strHDDNumber;
@@ -807,7 +807,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog("SysLicensGeneration", "LicenseInfo::", exp);
+                LogHelper.WriteException("SysLicensGeneration", "LicenseInfo::", exp);
             }
 
             return intRemainingDays;
@@ -831,7 +831,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog("SysLicensGeneration", "LicenseInfo::", exp);
+                LogHelper.WriteException("SysLicensGeneration", "LicenseInfo::", exp);
             }
 
             return dtInstallDate;
@@ -882,7 +882,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog("SysLicensGeneration", "IsFullVersion::", exp);
+                LogHelper.WriteException("SysLicensGeneration", "IsFullVersion::", exp);
             }
 
             return LicStatus;
@@ -929,7 +929,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "ValidateLicenseFile::", exp);
+                LogHelper.WriteException(m_strClassName, "ValidateLicenseFile::", exp);
             }
 
             return licStatus;
@@ -982,7 +982,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "validateDate::", exp);
+                LogHelper.WriteException(m_strClassName, "validateDate::", exp);
             }
             return LicenseStatus.ValidLicense;
         }
@@ -1009,7 +1009,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog(m_strClassName, "CalCulateRemainingDays::", exp);
+                LogHelper.WriteException(m_strClassName, "CalCulateRemainingDays::", exp);
             }
             return intRemainingDays;
         }
@@ -1035,7 +1035,7 @@ namespace SysLicensGeneration
             }
             catch (Exception exp)
             {
-                LogHelper.WriteSysLog("SysLicensGeneration", "IsFullVersion--", exp);
+                LogHelper.WriteException("SysLicensGeneration", "IsFullVersion--", exp);
             }
 
             return blnRet;

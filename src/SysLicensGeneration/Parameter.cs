@@ -116,8 +116,9 @@ namespace SysLicensGeneration
             try
             {
                 System.Random random = new System.Random();
-                // The exclusive upper bound gives 20 to 255, which is the header length range.
-                number = random.Next(20, 256);
+                // The exclusive upper bound gives 22 to 255, which is the header length range:
+                // the marker, length and separators at offset 15 end at byte 21.
+                number = random.Next(22, 256);
                 if (null != random)
                     l_rnd = Convert.ToByte(number);
 
