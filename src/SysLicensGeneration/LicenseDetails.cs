@@ -905,7 +905,7 @@ namespace SysLicensGeneration
                 {
                     guId = m_objLicenseInfo.LicenseGuid;
                     dt = jt.GetJobDetail();
-                    DataRow[] rowToUpdate = dt.Select("JOB_ID ='" + guId.Replace("'", "''") + "'");
+                    DataRow[] rowToUpdate = dt.Select(JobTable.ID + " ='" + guId.Replace("'", "''") + "'");
                     if (rowToUpdate.Length > 0)
                     {
                         foreach (DataRow row in rowToUpdate)
@@ -919,9 +919,9 @@ namespace SysLicensGeneration
                     else
                     {
                         DataRow newRow = dt.NewRow();
-                        newRow["JOB_ID"] = guId;
-                        newRow["INSTALLED_DATE"] = m_objLicenseInfo.InstalledDate;
-                        newRow["EXPIRY_DATE"] = m_objLicenseInfo.ExpiryDate;
+                        newRow[JobTable.ID] = guId;
+                        newRow[JobTable.START_DATE] = m_objLicenseInfo.InstalledDate;
+                        newRow[JobTable.END_DATE] = m_objLicenseInfo.ExpiryDate;
                         dt.Rows.Add(newRow);
                         jt.SaveJobDetail(dt);
                     }
