@@ -21,7 +21,7 @@ namespace SysLicensGeneration
         public string GenerateParameterFile(string p_EncreptedFilePath)
         {
             string l_strLicPath = null;
-            byte[] l_FileLength = null;
+            byte[] l_arrRandomBytes = null;
             byte[] l_arrEncreptedByte = null;
             byte[] l_arrRandom = GenrateRandom();
             // Uses the entry assembly, so the output lands beside the running executable whatever
@@ -36,37 +36,35 @@ namespace SysLicensGeneration
                     // multiple of 16.
                     f_intPayLoadOffset = l_arrRandom[0] % 16;
                     f_intRandNum = SelectRangeRandomNum();
-                    // Despite its name, this array is the whole header, f_intRandNum bytes long,
-                    // not only the length field.
-                    l_FileLength = new byte[f_intRandNum];
+                    l_arrRandomBytes = new byte[f_intRandNum];
                     int l_Pos = 0;
                     for (int i = 0; i < f_intPayLoadOffset; i++, l_Pos++)
                     {
-                        l_FileLength[l_Pos] = l_arrRandom[i];
+                        l_arrRandomBytes[l_Pos] = l_arrRandom[i];
                     }
                     // The header length, followed by a 0 separator. A reader finds the payload
                     // length just after these two bytes.
-                    l_FileLength[l_Pos++] = f_intRandNum;
-                    l_FileLength[l_Pos++] = 0;
-                    byte[] l_FileLengthByte = new byte[4];
+                    l_arrRandomBytes[l_Pos++] = f_intRandNum;
+                    l_arrRandomBytes[l_Pos++] = 0;
+                    byte[] l_FileLength = new byte[4];
                     if (File.Exists(p_EncreptedFilePath))
                     {
                         l_arrEncreptedByte = File.ReadAllBytes(p_EncreptedFilePath);
                         Int32 FileLength = l_arrEncreptedByte.Length;
                         // If the input file is missing, the four length bytes stay zero.
-                        l_FileLengthByte = BitConverter.GetBytes(FileLength);
+                        l_FileLength = BitConverter.GetBytes(FileLength);
                     }
-                    if (l_FileLengthByte != null)
+                    if (l_FileLength != null)
                     {
-                        for (int i = 0; i < l_FileLengthByte.Length; i++)
+                        for (int i = 0; i < l_FileLength.Length; i++)
                         {
-                            l_FileLength[l_Pos++] = l_FileLengthByte[i];
+                            l_arrRandomBytes[l_Pos++] = l_FileLength[i];
                         }
-                        l_FileLength[l_Pos++] = 0;
+                        l_arrRandomBytes[l_Pos++] = 0;
                         // Fills the rest of the header from the same positions of the random pool.
                         for (int i = l_Pos; i < f_intRandNum; i++)
                         {
-                            l_FileLength[l_Pos++] = l_arrRandom[i];
+                            l_arrRandomBytes[l_Pos++] = l_arrRandom[i];
                         }
                     }
                     // The trailer length makes header plus trailer exactly 256 bytes. For example,
@@ -83,7 +81,7 @@ namespace SysLicensGeneration
                             LogHelper.WriteException("Parameter.GenerateParameterFile", "SysLicGUI", ex);
                         }
                     }
-                    byte[] l_arrPayloadDAta = Combine(l_FileLength, l_arrEncreptedByte, arr);
+                    byte[] l_arrPayloadDAta = Combine(l_arrRandomBytes, l_arrEncreptedByte, arr);
                     l_strLicPath = Path.Combine(l_strProcessFileDir, l_strProcessFileName + ".parameter").Trim();
                     // Deleting a missing file is a no-op, so the first run needs no existing file.
                     File.Delete(l_strLicPath);
