@@ -138,19 +138,19 @@ namespace SysLicensGeneration
                     }
                     // The trailer takes the pool's bytes from f_intRandNum up to 255. In the
                     // example that is 216 bytes.
-                    byte[] arr = new byte[256 - f_intRandNum];
+                    byte[] l_arrTrailer = new byte[256 - f_intRandNum];
                     for (int ir = f_intRandNum, iy = 0; ir < 256; ir++, iy++)
                     {
                         try
                         {
-                            arr[iy] = l_arrRandom[ir];
+                            l_arrTrailer[iy] = l_arrRandom[ir];
                         }
                         catch (Exception ex)
                         {
                             LogHelper.WriteException("CreateXML.GenerateLicense", "QuataRen DataBase", ex);
                         }
                     }
-                    byte[] l_arrPayloadDAta = Combine(l_arrRandomBytes, l_arrEncreptedByte, arr);
+                    byte[] l_arrPayloadDAta = Combine(l_arrRandomBytes, l_arrEncreptedByte, l_arrTrailer);
                     l_strLicPath = Path.Combine(p_strDestLicPath, p_ProductName + ".lic").Trim();
                     // File.Delete does not throw when the file is missing, so this clears any
                     // earlier licence before writing.

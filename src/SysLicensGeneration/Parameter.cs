@@ -69,19 +69,19 @@ namespace SysLicensGeneration
                     }
                     // The trailer length makes header plus trailer exactly 256 bytes. For example,
                     // with RandNum 100, 156 trailing bytes come from pool indexes 100 to 255.
-                    byte[] arr = new byte[256 - f_intRandNum];
+                    byte[] l_arrTrailer = new byte[256 - f_intRandNum];
                     for (int ir = f_intRandNum, iy = 0; ir < 256; ir++, iy++)
                     {
                         try
                         {
-                            arr[iy] = l_arrRandom[ir];
+                            l_arrTrailer[iy] = l_arrRandom[ir];
                         }
                         catch (Exception ex)
                         {
                             LogHelper.WriteException("Parameter.GenerateParameterFile", "SysLicGUI", ex);
                         }
                     }
-                    byte[] l_arrPayloadDAta = Combine(l_arrRandomBytes, l_arrEncreptedByte, arr);
+                    byte[] l_arrPayloadDAta = Combine(l_arrRandomBytes, l_arrEncreptedByte, l_arrTrailer);
                     l_strLicPath = Path.Combine(l_strProcessFileDir, l_strProcessFileName + ".parameter").Trim();
                     // Deleting a missing file is a no-op, so the first run needs no existing file.
                     File.Delete(l_strLicPath);
