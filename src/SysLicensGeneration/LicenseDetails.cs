@@ -254,7 +254,7 @@ namespace SysLicensGeneration
             string strDcrptedLicensXMlFilePath = null;
             string strXmlFilePath = null;
             XMLDetails objXMLDetails = null;
-            string productName = "test";
+            string maxUsers = "test";
             string strAppName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string strXMLPath = strAppName + @"\XMLFiles\";
             string strActiveLicenFileFiles = "";
@@ -281,7 +281,7 @@ namespace SysLicensGeneration
                         m_objSecurityManager = new SecurityManager();
 
                         //decrypt license file
-                        strXmlFilePath = m_objSecurityManager.DecryptLicensFile(strActiveLicenFileFiles.ToString());
+                        strXmlFilePath = m_objSecurityManager.DecryptLicensFile(strActiveLicenFileFiles);
 
                         if (!string.IsNullOrEmpty(strXmlFilePath))
                         {
@@ -302,11 +302,11 @@ namespace SysLicensGeneration
                                     LogHelper.WriteException("UpdateLicenceFile::", "Load XML", exp);
                                 }
 
-                                XmlNode nProductName = objXmlDoc.SelectSingleNode("/LicenseInfo/MaxUsersAllowed");
-                                if (null != nProductName)
+                                XmlNode nMaxUsers = objXmlDoc.SelectSingleNode("/LicenseInfo/MaxUsersAllowed");
+                                if (null != nMaxUsers)
                                 {
-                                    m_objLicenseInfo.productName = nProductName.InnerText;
-                                    productName = nProductName.InnerText.Trim();
+                                    m_objLicenseInfo.productName = nMaxUsers.InnerText;
+                                    maxUsers = nMaxUsers.InnerText.Trim();
                                 }
                             }
                         }
@@ -320,11 +320,10 @@ namespace SysLicensGeneration
                 LogHelper.WriteException(m_strClassName, "GetMaxUsersAllowed::", exp);
             }
 
-            return productName;
+            return maxUsers;
         }
         internal string GetProductName(string p_LicFileName)
         {
-            string strDirPath = null;
             string strDcrptedLicensXMlFilePath = null;
             string strXmlFilePath = null;
             XMLDetails objXMLDetails = null;
@@ -336,16 +335,13 @@ namespace SysLicensGeneration
                 //deleting the XML files from the kept in installation folder XML files
                 DeleteData(strXMLPath);
 
-                // Create directory for decrpted license xml file
-                strDirPath = strAppName;
-
                 if (!string.IsNullOrEmpty(p_LicFileName))//if license file is given
                 {
                     m_objLicenseInfo = new LicenseInfo();
                     m_objSecurityManager = new SecurityManager();
 
                     //decrypt license file
-                    strXmlFilePath = m_objSecurityManager.DecryptLicensFile(p_LicFileName.ToString());
+                    strXmlFilePath = m_objSecurityManager.DecryptLicensFile(p_LicFileName);
 
                     if (!string.IsNullOrEmpty(strXmlFilePath))
                     {
