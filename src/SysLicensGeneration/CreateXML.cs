@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text;
 using Logging;
 
 namespace SysLicensGeneration
@@ -50,14 +49,14 @@ namespace SysLicensGeneration
             try
             {
                 Guid uniqueID = Guid.NewGuid();
-                TimeSpan p_Span;
+                TimeSpan tsSpan;
                 StreamWriter writer;
                 bool bAppend = false;
                 StartDate = DateTime.Now;
                 // DemoLimit must parse as Int16, or Convert throws and the catch below returns the
                 // path with no file written. For example, "30" gives an expiry 30 days after now.
-                p_Span = new TimeSpan(Convert.ToInt16(p_DemoLimit), 0, 0, 0);
-                ExpiryDate = StartDate.Add(p_Span);
+                tsSpan = new TimeSpan(Convert.ToInt16(p_DemoLimit), 0, 0, 0);
+                ExpiryDate = StartDate.Add(tsSpan);
                 // This is a tag sequence with no single root element, so an XML reader expecting
                 // one document will not accept it as written.
                 strXML = "<SYS_ID>" + uniqueID
@@ -187,8 +186,7 @@ namespace SysLicensGeneration
                 // The upper bound is exclusive, so the result is 22 to 255 and always fits in a
                 // byte. 22 leaves room for the marker, length and separators at offset 15.
                 number = random.Next(22, 256);
-                if (null != random)
-                    l_rnd = Convert.ToByte(number);
+                l_rnd = Convert.ToByte(number);
 
             }
             catch (Exception ex)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Xml;
 using System.IO;
 using System.Reflection;
@@ -789,7 +788,6 @@ namespace SysLicensGeneration
         public int GetRemainingDayForExpiration()
         {
             int intRemainingDays = 0;
-            string str = null;
 
             try
             {
@@ -816,7 +814,6 @@ namespace SysLicensGeneration
         public DateTime GetProductInstalledDate()
         {
             DateTime dtInstallDate = DateTime.Now;
-            string str = null;
 
             try
             {

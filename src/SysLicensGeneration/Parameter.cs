@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Reflection;
 using System.Security.Cryptography;
 using Logging;
@@ -117,8 +116,7 @@ namespace SysLicensGeneration
                 // The exclusive upper bound gives 22 to 255, which is the header length range:
                 // the marker, length and separators at offset 15 end at byte 21.
                 number = random.Next(22, 256);
-                if (null != random)
-                    l_rnd = Convert.ToByte(number);
+                l_rnd = Convert.ToByte(number);
 
             }
             catch (Exception ex)
