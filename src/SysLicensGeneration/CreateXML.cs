@@ -53,8 +53,8 @@ namespace SysLicensGeneration
                 StreamWriter writer;
                 bool bAppend = false;
                 StartDate = DateTime.Now;
-                // DemoLimit must parse as Int16, or Convert throws and the catch below returns the
-                // path with no file written. For example, "30" gives an expiry 30 days after now.
+                // DemoLimit must parse as Int16, or Convert throws and the catch below returns
+                // null with no file written. For example, "30" gives an expiry 30 days after now.
                 tsSpan = new TimeSpan(Convert.ToInt16(p_DemoLimit), 0, 0, 0);
                 ExpiryDate = StartDate.Add(tsSpan);
                 // This is a tag sequence with no single root element, so an XML reader expecting
